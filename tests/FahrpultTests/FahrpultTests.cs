@@ -66,8 +66,8 @@ namespace FahrpultTests
             FahrpultBridge.Config(IntPtr.Zero);
         }
 
-        // Taste drücken oder loslassen, die Schlange leeren und einen Zusi-Zyklus laufen lassen; gibt die Zeilen in hex.
-        static List<string> Taste(int key, bool runter)
+        // Taste drücken oder loslassen: WM_KEYDOWN/WM_KEYUP an Zusis Thread, dann dessen Schlange leeren.
+        static void Taste(int key, bool runter)
         {
             AufZusiThread(() =>
             {
@@ -76,12 +76,18 @@ namespace FahrpultTests
                 {
                 }
             });
+        }
+
+        // Taste, dann ein Zusi-Zyklus; gibt die übergebenen Zeilen in hex, ohne die Nullen am Ende.
+        static List<string> Zeilen(int key, bool runter)
+        {
+            Taste(key, runter);
             int befehle = FahrpultBridge.Befehlzahl();
             byte[] eingabe = Berechne(befehle);
             var zeilen = new List<string>();
             for (int i = 1; i <= befehle; i++)
             {
-                zeilen.Add(Regex.Replace(BitConverter.ToString(eingabe, i * 11, 11).Replace("-", " "), "( 00)+$", ""));
+                zeilen.Add(Regex.Replace(BitConverter.ToString(eingabe, i * 11, 11), "(-00)+$", ""));
             }
             return zeilen;
         }
@@ -129,6 +135,60 @@ namespace FahrpultTests
             File.WriteAllText(configDatei, "+ 0x31 0x01\r\n");
             FahrpultBridge.Config(IntPtr.Zero);
             Assert.Equal("+ 0x31 0x01\r\n", File.ReadAllText(configDatei));
+        }
+
+        [Fact]
+        public void Taste_gibt_Zusi_ihre_Zeilen_in_den_letzten_Zeilen()
+        {
+            Konfiguriere("+ 0x09 0x0C 0x01 0x45 0x01\r\n+ 0x09 0x0C 0x03 0x47\r\n");
+            Taste(0x09, true);
+            Assert.Equal(2, FahrpultBridge.Befehlzahl());
+            byte[] eingabe = Berechne(2);
+            Assert.Equal("AA-AA-AA-AA-AA-AA-AA-AA-AA-AA-AA-0C-01-45-01-00-00-00-00-00-00-00-0C-03-47-00-00-00-00-00-00-00-00", BitConverter.ToString(eingabe));
+            Assert.Equal(0, FahrpultBridge.Befehlzahl());
+        }
+
+        [Fact]
+        public void Config_Regeln_fuer_Tasten_und_Zeilen()
+        {
+            Konfiguriere(
+                "// Kommentar\r\n" +
+                "+ 0x09 0x0C 0x01 0x45 0x01\r\n" +
+                "- 0x09 0x0C 0x02 0x46 0x05 //Tab up\r\n" +
+                "+ 65 10 20 30\r\n" +
+                "+ 0x41 0x0D 0x02\r\n" +
+                "+ 0x42 0x01 0xZZ 0x03\r\n" +
+                "//+ 0x43 0x01\r\n");
+            Assert.Equal(new[] { "0C-01-45-01" }, Zeilen(0x09, true));
+            Assert.Equal(new[] { "0C-02-46-05" }, Zeilen(0x09, false));
+            Assert.Equal(new[] { "0A-14-1E", "0D-02" }, Zeilen(0x41, true));
+            Assert.Equal(new[] { "01" }, Zeilen(0x42, true));
+            Assert.Empty(Zeilen(0x43, true));
+            Assert.Empty(Zeilen(0x41, false));
+            Assert.Empty(Zeilen(0x44, true));
+
+            // ohne Config-Datei gelten die eingebauten Tab-Zeilen
+            File.Delete(configDatei);
+            Assembly.Load("ZusiFahrpultTest").GetType("ZusiCLIProject.FileLibrary.Zusi3.FahrpultEntryPoints").GetMethod("LoadKeyTranslation").Invoke(null, null);
+            Assert.Equal(new[] { "0C-01-45-01" }, Zeilen(0x09, true));
+            Assert.Equal(new[] { "0C-02-46" }, Zeilen(0x09, false));
+        }
+
+        [Fact]
+        public void Debug_log_bekommt_den_Zyklus()
+        {
+            string debugLog = Path.Combine(eingabePfad, "ZusiFahrpultTest_debug.log");
+            Konfiguriere("+ 0x09 0x0C 0x01 0x45 0x01\r\n");
+            File.WriteAllText(debugLog, "");
+            try
+            {
+                Assert.Equal(new[] { "0C-01-45-01" }, Zeilen(0x09, true));
+                Assert.Contains("Befehlzahl() -> 1\r\n", File.ReadAllText(debugLog));
+            }
+            finally
+            {
+                File.Delete(debugLog);
+            }
         }
     }
 }

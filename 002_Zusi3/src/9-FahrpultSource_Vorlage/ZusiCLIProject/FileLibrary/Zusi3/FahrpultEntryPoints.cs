@@ -133,7 +133,7 @@ namespace ZusiCLIProject.FileLibrary.Zusi3
                 InitZusiDatenPfad();
                 if (File.Exists(fahrpultDatenPfad + "\\ZusiFahrpultTest_debug.log"))
                 {
-                    File.AppendAllText(fahrpultDatenPfad + "\\ZusiFahrpultTest_debug.log", String.Format("{0} Berechnen( pGeraeteEingabe={3}, AnzEin={1}, pZustandAusgabe={2})", DateTime.Now.ToLongTimeString(), AnzEin, pZustandAusgabe.ToInt32(), pGeraeteEingabe.ToInt32()));
+                    File.AppendAllText(fahrpultDatenPfad + "\\ZusiFahrpultTest_debug.log", String.Format("{0} Berechnen( pGeraeteEingabe={3}, AnzEin={1}, pZustandAusgabe={2})", DateTime.Now.ToLongTimeString(), AnzEin, pZustandAusgabe.ToInt64(), pGeraeteEingabe.ToInt64()));
                 }
 
                 byte[] pWert = new byte[1024];
@@ -177,7 +177,7 @@ namespace ZusiCLIProject.FileLibrary.Zusi3
                         File.AppendAllText(fahrpultDatenPfad + "\\ZusiFahrpultTest_debug.log", String.Format(" +{0}+ {1} + | ", key.Length, cnt));
                     }
                     keyCodes2.RemoveAt(0);
-                    Marshal.Copy(key, 0, new IntPtr(pGeraeteEingabe.ToInt32()+(cnt*11)), key.Length);
+                    Marshal.Copy(key, 0, new IntPtr(pGeraeteEingabe.ToInt64()+(cnt*11)), key.Length);
                     cnt++;
                 }
 
@@ -238,13 +238,14 @@ namespace ZusiCLIProject.FileLibrary.Zusi3
 
                 int[] pMsg = new int[4];
 
-                Marshal.Copy(lParam, pMsg, 0, 2);
+                pMsg[1] = Marshal.ReadInt32(lParam, IntPtr.Size);
                 if (pMsg[1] != 256 && pMsg[1] != 257)
                 {
                     return CallNextHookEx(IntPtr.Zero, nCode, wParam, lParam);
                 }
 
-                Marshal.Copy(lParam, pMsg, 0, 4);
+                pMsg[2] = Marshal.ReadInt32(lParam, 2 * IntPtr.Size);
+                pMsg[3] = Marshal.ReadInt32(lParam, 3 * IntPtr.Size);
 
                 var vkCode = pMsg[2];
                 var flags = pMsg[3];
@@ -308,7 +309,7 @@ namespace ZusiCLIProject.FileLibrary.Zusi3
 
                 if (File.Exists(fahrpultDatenPfad + "\\ZusiFahrpultTest_debug.log"))
                 {
-                    File.AppendAllText(fahrpultDatenPfad + "\\ZusiFahrpultTest_debug.log", String.Format("{0} SetWindowsHookExA() => {1} {2} \r\n", DateTime.Now.ToLongTimeString(), ptrHooked.ToInt32(), threadId));
+                    File.AppendAllText(fahrpultDatenPfad + "\\ZusiFahrpultTest_debug.log", String.Format("{0} SetWindowsHookExA() => {1} {2} \r\n", DateTime.Now.ToLongTimeString(), ptrHooked.ToInt64(), threadId));
                 }
 
                 LoadKeyTranslation();

@@ -66,12 +66,15 @@ void *SetWindowsHookExA(int idHook, HOOKPROC lpfn, void *hMod, uint32_t dwThread
 int UnhookWindowsHookEx(void *hhk)
 {
     intptr_t i = (intptr_t)hhk - 1;
-    if (i < 0 || i >= MAX_HOOKS || hooks[i].proc == NULL)
-        return 0;
+    int gefunden = 0;
     pthread_mutex_lock(&sperre);
-    hooks[i].proc = NULL;
+    if (i >= 0 && i < MAX_HOOKS && hooks[i].proc != NULL)
+    {
+        hooks[i].proc = NULL;
+        gefunden = 1;
+    }
     pthread_mutex_unlock(&sperre);
-    return 1;
+    return gefunden;
 }
 
 intptr_t CallNextHookEx(void *hhk, int nCode, uintptr_t wParam, intptr_t lParam)

@@ -5,16 +5,16 @@ namespace ZusiDllExportTest2
 {
     public class FahrpultBridge 
     {
-        private static bool AddedPp = false;
+        private static bool AddedPrivatePath = false;
         
         /// <param name="parent">Handle des übergeordneten Fensters</param>
         public static void Config(System.IntPtr parent)
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
             int clr = 4;
-            if(!AddedPp)
+            if(!AddedPrivatePath)
                 AppDomain.CurrentDomain.AppendPrivatePath(@"_InstSetup\lib\driversdesk\lib");
-            AddedPp = true;
+            AddedPrivatePath = true;
             Assembly assemblyTemp = Assembly.Load("ZusiFahrpultTest"); 
             assemblyTemp.GetType("ZusiCLIProject.FileLibrary.Zusi3.FahrpultEntryPoints").GetMethod("Config").Invoke(null, new object[]{ assembly, clr, parent});
         }
@@ -25,16 +25,16 @@ namespace ZusiDllExportTest2
             {
                 Assembly assembly = Assembly.GetExecutingAssembly();
                 int clr = 4;
-                if(!AddedPp)
+                if(!AddedPrivatePath)
                     AppDomain.CurrentDomain.AppendPrivatePath(@"_InstSetup\lib\driversdesk\lib");
-                AddedPp = true;
+                AddedPrivatePath = true;
                 Assembly assemblyTemp = Assembly.Load("ZusiFahrpultTest");
-                return ((string) (assemblyTemp.GetType("ZusiCLIProject.FileLibrary.Zusi3.FahrpultEntryPoints").GetMethod("Autor").Invoke(null, new object[]{ assembly, clr})));
+                return (string)assemblyTemp.GetType("ZusiCLIProject.FileLibrary.Zusi3.FahrpultEntryPoints").GetMethod("Autor").Invoke(null, new object[]{ assembly, clr});
             }
             catch (System.Exception ex)
             {
                 return ex.Message;
-            };
+            }
         }
         
         public static string Bezeichnung()
@@ -43,16 +43,16 @@ namespace ZusiDllExportTest2
             {
                 Assembly assembly = Assembly.GetExecutingAssembly();
                 int clr = 4;
-                if(!AddedPp)
+                if(!AddedPrivatePath)
                     AppDomain.CurrentDomain.AppendPrivatePath(@"_InstSetup\lib\driversdesk\lib");
-                AddedPp = true;
+                AddedPrivatePath = true;
                 Assembly assemblyTemp = Assembly.Load("ZusiFahrpultTest");
-                return ((string) (assemblyTemp.GetType("ZusiCLIProject.FileLibrary.Zusi3.FahrpultEntryPoints").GetMethod("Bezeichnung").Invoke(null, new object[]{ assembly, clr})));
+                return (string)assemblyTemp.GetType("ZusiCLIProject.FileLibrary.Zusi3.FahrpultEntryPoints").GetMethod("Bezeichnung").Invoke(null, new object[]{ assembly, clr});
             }
             catch (System.Exception ex)
             {
                 return ex.Message;
-            };
+            }
         }
         
         public static string dllVersion()
@@ -61,27 +61,27 @@ namespace ZusiDllExportTest2
             {
                 Assembly assembly = Assembly.GetExecutingAssembly();
                 int clr = 4;
-                if(!AddedPp)
+                if(!AddedPrivatePath)
                     AppDomain.CurrentDomain.AppendPrivatePath(@"_InstSetup\lib\driversdesk\lib");
-                AddedPp = true;
+                AddedPrivatePath = true;
                 Assembly assemblyTemp = Assembly.Load("ZusiFahrpultTest");
-                return ((string) (assemblyTemp.GetType("ZusiCLIProject.FileLibrary.Zusi3.FahrpultEntryPoints").GetMethod("dllVersion").Invoke(null, new object[]{ assembly, clr})));
+                return (string)assemblyTemp.GetType("ZusiCLIProject.FileLibrary.Zusi3.FahrpultEntryPoints").GetMethod("dllVersion").Invoke(null, new object[]{ assembly, clr});
             }
             catch (System.Exception ex)
             {
                 return ex.Message;
-            };
+            }
         }
         
         public static int Befehlzahl()
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
             int clr = 4;
-            if(!AddedPp)
+            if(!AddedPrivatePath)
                 AppDomain.CurrentDomain.AppendPrivatePath(@"_InstSetup\lib\driversdesk\lib");
-            AddedPp = true;
+            AddedPrivatePath = true;
             Assembly assemblyTemp = Assembly.Load("ZusiFahrpultTest");
-            return ((int) (assemblyTemp.GetType("ZusiCLIProject.FileLibrary.Zusi3.FahrpultEntryPoints").GetMethod("Befehlzahl").Invoke(null, new object[]{ assembly, clr})));
+            return (int)assemblyTemp.GetType("ZusiCLIProject.FileLibrary.Zusi3.FahrpultEntryPoints").GetMethod("Befehlzahl").Invoke(null, new object[]{ assembly, clr});
         }
         
         /// <param name="pGeraeteEingabe">Zeiger zu den Zuständen</param>
@@ -91,9 +91,9 @@ namespace ZusiDllExportTest2
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
             int clr = 4;
-            if(!AddedPp)
+            if(!AddedPrivatePath)
                 AppDomain.CurrentDomain.AppendPrivatePath(@"_InstSetup\lib\driversdesk\lib");
-            AddedPp = true;
+            AddedPrivatePath = true;
             Assembly assemblyTemp = Assembly.Load("ZusiFahrpultTest");
             assemblyTemp.GetType("ZusiCLIProject.FileLibrary.Zusi3.FahrpultEntryPoints").GetMethod("Berechnen").Invoke(null, new object[]{ assembly, clr, pGeraeteEingabe, AnzEin, pZustandAusgabe});
         }
@@ -102,9 +102,9 @@ namespace ZusiDllExportTest2
         {
             Assembly assembly = Assembly.GetExecutingAssembly();
             int clr = 4;
-            if(!AddedPp)
+            if(!AddedPrivatePath)
                 AppDomain.CurrentDomain.AppendPrivatePath(@"_InstSetup\lib\driversdesk\lib");
-            AddedPp = true;
+            AddedPrivatePath = true;
             Assembly assemblyTemp = Assembly.Load("ZusiFahrpultTest");
             assemblyTemp.GetType("ZusiCLIProject.FileLibrary.Zusi3.FahrpultEntryPoints").GetMethod("Grundzustand").Invoke(null, new object[]{ assembly, clr});
         }

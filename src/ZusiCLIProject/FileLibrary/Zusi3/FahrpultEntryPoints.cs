@@ -84,7 +84,7 @@ namespace ZusiCLIProject.FileLibrary.Zusi3
         private static Int32 anfordernOld = 0;
 
         private static List<Int32> keyCodes = new List<Int32>();
-        private static List<byte[]> keyCodes2 = new List<byte[]>();
+        private static List<byte[]> translatedKeyCodes = new List<byte[]>();
         private static IntPtr keybdHookProc = IntPtr.Zero;
         private static IntPtr hhk = IntPtr.Zero;
 
@@ -97,14 +97,13 @@ namespace ZusiCLIProject.FileLibrary.Zusi3
         {
             try
             {
-                Int32 v = keyCodes2.Count;
+                Int32 v = translatedKeyCodes.Count;
                 if (v == 0)
                 {
                     return 0;
                 }
 
                 anfordernOld = v;
-                v = 0;
                 InitZusiDatenPfad();
                 if (File.Exists(fahrpultDatenPfad + "\\ZusiFahrpultTest_debug.log"))
                 {
@@ -166,17 +165,17 @@ namespace ZusiCLIProject.FileLibrary.Zusi3
                 for (var i = 0; i < anfordernOld; i++)
                 {
 
-                    if (keyCodes2.Count <= 0 && File.Exists(fahrpultDatenPfad + "\\ZusiFahrpultTest_debug.log"))
+                    if (translatedKeyCodes.Count <= 0 && File.Exists(fahrpultDatenPfad + "\\ZusiFahrpultTest_debug.log"))
                     {
                         File.AppendAllText(fahrpultDatenPfad + "\\ZusiFahrpultTest_debug.log", String.Format(" +++ ERR-COUNT +++ | "));
                     }
-                    byte[] key = keyCodes2[0];
+                    byte[] key = translatedKeyCodes[0];
 
                     if (File.Exists(fahrpultDatenPfad + "\\ZusiFahrpultTest_debug.log"))
                     {
                         File.AppendAllText(fahrpultDatenPfad + "\\ZusiFahrpultTest_debug.log", String.Format(" +{0}+ {1} + | ", key.Length, cnt));
                     }
-                    keyCodes2.RemoveAt(0);
+                    translatedKeyCodes.RemoveAt(0);
                     Marshal.Copy(key, 0, new IntPtr(pGeraeteEingabe.ToInt64()+(cnt*11)), key.Length);
                     cnt++;
                 }
@@ -227,7 +226,7 @@ namespace ZusiCLIProject.FileLibrary.Zusi3
 
         private static string fahrpultDatenPfad = null;
 
-        private static int GetMsgProc2(int nCode, int wParam, IntPtr lParam)
+        private static int GetMsgHook(int nCode, int wParam, IntPtr lParam)
         {
             try
             {
@@ -253,14 +252,14 @@ namespace ZusiCLIProject.FileLibrary.Zusi3
                 //Prüfung vorab erforderlich. Sonst kommen diese 
                 //allgemeinen Key-Down/KeyUp-Events noch durch, die nicht
                 //explizit behandelt werden. 
-                keyCodes.Add((Int32)vkCode);
+                keyCodes.Add(vkCode);
                 var translate = pMsg[1] == 256 ? keyTranslationDown : keyTranslationUp;
-                if (translate.ContainsKey((Int32)vkCode))
+                if (translate.ContainsKey(vkCode))
                 {
-                    keyCodes2.AddRange(translate[(Int32)vkCode]);
+                    translatedKeyCodes.AddRange(translate[vkCode]);
                     if(File.Exists(fahrpultDatenPfad + "\\ZusiFahrpultTest_debug.log"))
                     {
-                        foreach (byte[] l in translate[(Int32)vkCode])
+                        foreach (byte[] l in translate[vkCode])
                         {
                             File.AppendAllText(fahrpultDatenPfad + "\\ZusiFahrpultTest_debug.log", String.Format("{0} keyCodes2.Add(", DateTime.Now.ToLongTimeString(), vkCode, ((Keys)vkCode).ToString()));
                             foreach (byte b in l)
@@ -292,7 +291,7 @@ namespace ZusiCLIProject.FileLibrary.Zusi3
 
                 InitZusiDatenPfad();
 
-                keepAlive = GetMsgProc2;
+                keepAlive = GetMsgHook;
                 keybdHookProc = Marshal.GetFunctionPointerForDelegate(keepAlive);
 
                 int threadId = GetCurrentThreadId();
